@@ -1,0 +1,7 @@
+namespace Quatarex
+{
+    public partial class App : System.Windows.Application
+    {
+    }
+
+}
