@@ -179,6 +179,7 @@ namespace Quatarex {
 
                 // Twitterマネージャ生成と必要情報設定
                 this.twitterUtils = new Quatarex.Twitter.TwitterUtils();
+                this.twitterUtils.apiUrl = this.configManager.twitterApiUrl;
                 if (this.configManager.twitterStatus) {
                     twitterUtils.accessToken = this.configManager.twitterAccessToken;
                     twitterUtils.accessTokenSecret = this.configManager.twitterAccessTokenSecret;
@@ -775,7 +776,11 @@ namespace Quatarex {
 		}
 
 		private void RingtoneSoundPlay() {
-			this.soundManager.playSound();
+			try {
+				this.soundManager.playSound();
+			} catch (MessageException ex) {
+				this.setSystmMessage(1, ex.Message);
+			}
 		}
 
 

@@ -107,6 +107,7 @@ namespace Quatarex
             // value back whenever the text is not an integer; zero or negative counts still get
             // through.
             configManager.listMaxCount = int.Parse(textBoxListMaxCount.Text);
+            configManager.ringtoneInterval = int.Parse(textBoxRingtoneInterval.Text);
             configManager.ringtoneVolume = sliderRingtoneVolume.Value;
 
             //Twitter認証が変更されていた場合
