@@ -62,7 +62,7 @@ namespace Quatarex
             _len = System.Text.Encoding.GetEncoding("Shift_JIS").GetByteCount(_setvalue);
             if(_maxLen - _len > 0)
             {
-                _setvalue.PadRight(_maxLen - _len);
+                _setvalue = _setvalue.PadRight(_setvalue.Length + _maxLen - _len);
             }
 
             //表示
@@ -88,7 +88,7 @@ namespace Quatarex
             _len = System.Text.Encoding.GetEncoding("Shift_JIS").GetByteCount(listInfo.logInfo.name);
             if(_maxLen - _len > 0)
             {
-                _setvalue.PadRight(_maxLen - _len);
+                _setvalue = _setvalue.PadRight(_setvalue.Length + _maxLen - _len);
             }
 
             //表示

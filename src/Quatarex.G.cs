@@ -39,6 +39,7 @@ namespace Quatarex {
 		private Thread threadInstance = null;
 		private bool logFileExist;
 		private bool threadEnd;
+		private object logManageLock = new object();
 		private bool configWrite;
 		public	string targetFilepath = "";
 		public	string targetFilename = "";
@@ -190,6 +191,7 @@ namespace Quatarex {
 				this.resetMHFLogManage();
 				this.threadEnd = false;
 				this.threadInstance = new Thread(this.LogThreadProc);
+				this.threadInstance.IsBackground = true;
 				this.threadInstance.Start();
 
 			} catch (Exception ex) {
@@ -318,6 +320,8 @@ namespace Quatarex {
 						}
 					}
 
+					// 再読込で管理情報が差し替わらないよう、解析を終えるまで排他する
+					lock (this.logManageLock) {
 					// ファイルの存在を確認
 					bool fileExist = System.IO.File.Exists(this.targetFilepath);
 					if (fileExist == false) {
@@ -615,6 +619,7 @@ namespace Quatarex {
 							}
 						}
 					}
+					} // lock (this.logManageLock)
 
 					if (this.configManager.testMode) {
 						TimeSpan ts = stopwatch.Elapsed;
@@ -644,7 +649,9 @@ namespace Quatarex {
 			this.setSystmMessage(0, "チャットログファイルのリロードを行います");
 
 			try {
-				this.resetMHFLogManage();
+				lock (this.logManageLock) {
+					this.resetMHFLogManage();
+				}
 
 			} catch (Exception ex) {
 				StringBuilder sbMessage = new StringBuilder();
@@ -720,7 +727,9 @@ namespace Quatarex {
 			settingWindow.ShowDialog();
 			if (settingWindow.chengeTargetFolder) {
 				this.setSystmMessage(0, "チャットログファイルのリロードを行います");
-				this.resetMHFLogManage();
+				lock (this.logManageLock) {
+					this.resetMHFLogManage();
+				}
 			}
 			if (settingWindow.chengeMyNames) {
                 this.myidArray = configManager.myids.Split(new char[] {',' }, StringSplitOptions.RemoveEmptyEntries);
@@ -1414,7 +1423,13 @@ namespace Quatarex {
 					this.threadInstance.Join(1000);
 					this.threadInstance = null;
 				}
-			} catch (Exception) {
+			} catch (Exception ex) {
+				StringBuilder sbMessage = new StringBuilder();
+				sbMessage.Append("Window_Closing" + Environment.NewLine);
+				sbMessage.Append("[メッセージ]" + Environment.NewLine);
+				sbMessage.Append("終了処理で異常が発生しました。設定が保存されていない可能性があります。" + Environment.NewLine);
+				sbMessage.Append("[理由]" + Environment.NewLine + ex.Message);
+				MessageBox.Show(sbMessage.ToString(), "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
 			}
         }
 
