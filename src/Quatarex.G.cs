@@ -311,7 +311,9 @@ namespace Quatarex {
 						// スリープ後チェック
 						if (logFileExist == false) {
 							// 再度ログファイルパス情報を取得
-							this.resetMHFLogManage();
+							lock (this.logManageLock) {
+								this.resetMHFLogManage();
+							}
 
 							// 再取得後チェック
 							if (logFileExist == false) {
