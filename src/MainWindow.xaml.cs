@@ -415,27 +415,27 @@ namespace Quatarex {
 							// ログ情報を整形する
                             if (strLogTo == ChatTypeTO.TYPE_A) {
                                 // 村
-                                chatType = 0;
+                                chatType = LogInfo.TYPE_A;
                             } else if (strLogTo == ChatTypeTO.TYPE_F) {
                                 // 国
-                                chatType = 1;
+                                chatType = LogInfo.TYPE_F;
                             } else if (strLogTo == ChatTypeTO.TYPE_G) {
                                 // ギルド
-                                chatType = 2;
+                                chatType = LogInfo.TYPE_G;
                             } else if (strLogTo == ChatTypeTO.TYPE_Q) {
                                 // ギルドカード
-                                chatType = 3;
+                                chatType = LogInfo.TYPE_Q;
                             } else if (strLogTo == ChatTypeTO.TYPE_P) {
                                 // パーティ
-                                chatType = 4;
+                                chatType = LogInfo.TYPE_P;
                             } else {
                                 // その他
-                                chatType = 5;
+                                chatType = LogInfo.TYPE_W;
                                 strLogTo.Substring(3, 6).Trim();
                             }
 
                             // ワードの整形
-                            if (chatType == 5) {
+                            if (chatType == LogInfo.TYPE_W) {
                                 if (strLogWIS == WIS_ME2SOME) {
                                     strLogName = WIS_MYWORD + WIS_FROM_SEP + strLogName;
                                 } else {
@@ -453,22 +453,22 @@ namespace Quatarex {
 							// チャットリスト表示判定
                             bool chatType_bool = false;
                             switch (chatType) {
-                                case 0:
+                                case LogInfo.TYPE_A:
                                     chatType_bool = this.listChatState.typeA;
                                     break;
-                                case 1:
+                                case LogInfo.TYPE_F:
                                     chatType_bool = this.listChatState.typeF;
                                     break;
-                                case 2:
+                                case LogInfo.TYPE_G:
                                     chatType_bool = this.listChatState.typeG;
                                     break;
-                                case 3:
+                                case LogInfo.TYPE_Q:
                                     chatType_bool = this.listChatState.typeQ;
                                     break;
-                                case 4:
+                                case LogInfo.TYPE_P:
                                     chatType_bool = this.listChatState.typeP;
                                     break;
-                                case 5:
+                                case LogInfo.TYPE_W:
                                     chatType_bool = this.listChatState.typeW;
                                     break;
                                 // ありえない値なので村と同等
@@ -485,22 +485,22 @@ namespace Quatarex {
 							if (myKeyWordFlag == false) {
                                 // 効果音取得状態判定
                                 switch (chatType) {
-                                    case 0:
+                                    case LogInfo.TYPE_A:
                                         ringtoneType_bool = this.listRingState.typeA;
                                         break;
-                                    case 1:
+                                    case LogInfo.TYPE_F:
                                         ringtoneType_bool = this.listRingState.typeF;
                                         break;
-                                    case 2:
+                                    case LogInfo.TYPE_G:
                                         ringtoneType_bool = this.listRingState.typeG;
                                         break;
-                                    case 3:
+                                    case LogInfo.TYPE_Q:
                                         ringtoneType_bool = this.listRingState.typeQ;
                                         break;
-                                    case 4:
+                                    case LogInfo.TYPE_P:
                                         ringtoneType_bool = this.listRingState.typeP;
                                         break;
-                                    case 5:
+                                    case LogInfo.TYPE_W:
                                         ringtoneType_bool = this.listRingState.typeW;
                                         break;
                                     // ありえない値なので村と同等
@@ -877,23 +877,23 @@ namespace Quatarex {
 
 		private void AddListMessage(ListInfo _listInfo) {
 			SolidColorBrush fontColorBrush;
-			switch ( (int)_listInfo.type ) {
-				case 0:
+			switch (_listInfo.type) {
+				case ListInfo.TYPE_A:
 					fontColorBrush = this.configManager.listFontColorBrushA;
 					break;
-				case 1:
+				case ListInfo.TYPE_F:
 					fontColorBrush = this.configManager.listFontColorBrushF;
 					break;
-				case 2:
+				case ListInfo.TYPE_G:
 					fontColorBrush = this.configManager.listFontColorBrushG;
 					break;
-				case 3:
+				case ListInfo.TYPE_Q:
 					fontColorBrush = this.configManager.listFontColorBrushQ;
 					break;
-				case 4:
+				case ListInfo.TYPE_P:
 					fontColorBrush = this.configManager.listFontColorBrushP;
 					break;
-				case 5:
+				case ListInfo.TYPE_W:
 					fontColorBrush = this.configManager.listFontColorBrushW;
 					break;
 				default:
