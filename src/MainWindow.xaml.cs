@@ -217,15 +217,14 @@ namespace Quatarex {
 					if (configManager.targetFolder == null || configManager.targetFolder.Length == 0) {
 						throw new MessageException("チャットログフォルダが設定されていません");
 					}
-					string strTemp = LogFileAccess.GetTargetFilePath(configManager.targetFolder, configManager.targetPattern);
-					this.targetFilepath = strTemp;
+					this.targetFilepath = LogFileAccess.GetTargetFilePath(configManager.targetFolder, configManager.targetPattern);
 
 					string[] strCuts = this.targetFilepath.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
 					this.targetFilename = strCuts[strCuts.Length - 1];
 
 					// ログ管理情報の取得
 					MHFLogManage logManage = new MHFLogManage();
-					logManage.targetAllLines = LogFileAccess.GetTargetFileAllLines(strTemp, logManage);
+					logManage.targetAllLines = LogFileAccess.GetTargetFileAllLines(this.targetFilepath, logManage);
 					this.mhfLogManage = logManage;
 
 					this.logFileExist = true;
@@ -564,8 +563,7 @@ namespace Quatarex {
 								if (chatType_bool && (this.listTwitterMute == false)) {
 								    int strCount = strLogMessage.IndexOf(configManager.twitterCommand, StringComparison.Ordinal);
 								    if (strCount >= 0) {
-										string tweetString = null;
-										tweetString = strLogMessage.Replace(configManager.twitterCommand, "");
+										string tweetString = strLogMessage.Replace(configManager.twitterCommand, "");
 										tweetString = tweetString.Trim();
 										if (tweetString.Length == 0) {
 											this.setSystmMessage(1, "ツイート失敗(0文字)");
@@ -837,8 +835,7 @@ namespace Quatarex {
 				if (uiCollection.Count > 1) {
 					Label oldLabel = (Label)uiCollection[uiCollection.Count - 2];
 					double oldTop = Canvas.GetTop(oldLabel);
-					double wkNewTop = oldTop + oldLabel.ActualHeight;
-					newTop = wkNewTop;
+					newTop = oldTop + oldLabel.ActualHeight;
 				}
 
 			} catch (Exception ex) {
@@ -1214,16 +1211,16 @@ namespace Quatarex {
             typeLabel.FontSize = 12.0;
 			typeLabel.FontWeight = FontWeights.Bold;
 			if (_checkType) {
-                typeLabel.Content = ("and");
+                typeLabel.Content = "and";
 			} else {
-                typeLabel.Content = ("or");
+                typeLabel.Content = "or";
 			}
 			stackPanel.Children.Add(typeLabel);
 			Label protectLabel = new Label();
             protectLabel.FontSize = 12.0;
 			protectLabel.FontWeight = FontWeights.Bold;
 			if (_protectType) {
-				protectLabel.Content = ("protect");
+				protectLabel.Content = "protect";
 			}
 			stackPanel.Children.Add(protectLabel);
 			
@@ -1239,7 +1236,7 @@ namespace Quatarex {
 					if (!String.IsNullOrWhiteSpace(removePlusKeyText)) {
 						keywodAlert = true;
 						keyInfo.plusList.Add(removePlusKeyText);
-						wordLabel.Content = ("+ " + removePlusKeyText);
+						wordLabel.Content = "+ " + removePlusKeyText;
 						wordLabel.Background = Brushes.YellowGreen;
 						stackPanel.Children.Add(wordLabel);
 					}
@@ -1248,7 +1245,7 @@ namespace Quatarex {
 					if (!String.IsNullOrWhiteSpace(removeMinusKeyText)) {
 						keywodAlert = true;
 						keyInfo.minusList.Add(removeMinusKeyText);
-						wordLabel.Content = ("- " + removeMinusKeyText);
+						wordLabel.Content = "- " + removeMinusKeyText;
 						wordLabel.Background = Brushes.Violet;
 						stackPanel.Children.Add(wordLabel);
 					}
@@ -1256,7 +1253,7 @@ namespace Quatarex {
 					if (!String.IsNullOrWhiteSpace(keyTextList[i])) {
 						keywodAlert = true;
 						keyInfo.plusList.Add(keyTextList[i]);
-						wordLabel.Content = ("+ " + keyTextList[i]);
+						wordLabel.Content = "+ " + keyTextList[i];
 						wordLabel.Background = Brushes.LavenderBlush;
 						stackPanel.Children.Add(wordLabel);
 					}
@@ -1357,8 +1354,7 @@ namespace Quatarex {
 			}
 			this.resizeDragState = true;
 			Point nowMouse = Mouse.GetPosition(this);
-			Point diff = new Point(this.Width - nowMouse.X, this.Height - nowMouse.Y);
-			this.resizeDragOffset = diff; 
+			this.resizeDragOffset = new Point(this.Width - nowMouse.X, this.Height - nowMouse.Y);
 			elem.CaptureMouse();
 		}
 
@@ -1372,7 +1368,6 @@ namespace Quatarex {
 				return;
 			}
 			Point nowMouse = Mouse.GetPosition(this);
-			Point formMouse = Mouse.GetPosition(this);
 			double newHeight = nowMouse.Y + this.resizeDragOffset.Y;
 			double newWidth = nowMouse.X + this.resizeDragOffset.X;
 			if (newHeight > 280) {
